@@ -56,13 +56,13 @@ namespace AutoFillApp
                     // 下塗り-000.png in that folder, replacing any file of that name.
                     string directory = Path.GetDirectoryName(saveFileDialog.FileName);
 
-                    var lineArt = Image.Load<Rgba32>(lineArtPath);
-                    var colorHint = Image.Load<Rgba32>(colorHintPath);
+                    using var lineArt = Image.Load<Rgba32>(lineArtPath);
+                    using var colorHint = Image.Load<Rgba32>(colorHintPath);
 
                     // The fill runs first and the merge second. The merge reads the filled colours
                     // to recolour pixels that are near-black in the hint.
-                    var filled = FillProcessor.GenerateFill(lineArt, colorHint);
-                    var mergedFilled = MergeFillWithHintFixed(filled, colorHint, lineArt);
+                    using var filled = FillProcessor.GenerateFill(lineArt, colorHint);
+                    using var mergedFilled = MergeFillWithHintFixed(filled, colorHint, lineArt);
 
                     // 塗り分結果確認
                     int count = 0;
@@ -111,9 +111,8 @@ namespace AutoFillApp
                 {
                     var hint = colorHint[x, y];
 
-                    // Alpha is not checked here, so a fully transparent hint pixel stored as
-                    // (0,0,0,0) also takes this branch.
-                    if (hint.R < 16 && hint.G < 16 && hint.B < 16)
+                    // A fully transparent hint pixel is unhinted and keeps its filled colour.
+                    if (hint.A != 0 && hint.R < 16 && hint.G < 16 && hint.B < 16)
                     {
                         Dictionary<Rgba32, int> neighbors = new Dictionary<Rgba32, int>();
 
@@ -164,7 +163,7 @@ namespace AutoFillApp
                     string filePath = openFileDialog.FileName;
                     string directory = Path.GetDirectoryName(filePath);
 
-                    var image = Image.Load<Rgba32>(filePath);
+                    using var image = Image.Load<Rgba32>(filePath);
                     // Pixels are grouped by exact RGBA, so the same RGB with a different nonzero
                     // alpha becomes a separate layer. Pixels with zero alpha are dropped.
                     var colorMap = new Dictionary<Rgba32, List<(int x, int y)>>();
@@ -195,7 +194,7 @@ namespace AutoFillApp
                     {
                         // A new image starts fully transparent, so each layer holds only its own
                         // colour.
-                        var output = new Image<Rgba32>(image.Width, image.Height);
+                        using var output = new Image<Rgba32>(image.Width, image.Height);
                         foreach (var (x, y) in kvp.Value)
                         {
                             output[x, y] = kvp.Key;
