@@ -62,7 +62,7 @@ namespace AutoFillApp
                     // The fill runs first and the merge second. The merge reads the filled colours
                     // to recolour pixels that are near-black in the hint.
                     using var filled = FillProcessor.GenerateFill(lineArt, colorHint);
-                    using var mergedFilled = MergeFillWithHintFixed(filled, colorHint, lineArt);
+                    using var mergedFilled = MergeFillWithHint(filled, colorHint, lineArt);
 
                     // 塗り分結果確認
                     int count = 0;
@@ -101,7 +101,7 @@ namespace AutoFillApp
         /// Example: left red, up red, right blue gives red (2 to 1). On a tie the first neighbour
         /// counted wins, in the order left, right, up, down.
         /// </summary>
-        private static Image<Rgba32> MergeFillWithHintFixed(Image<Rgba32> filled, Image<Rgba32> colorHint, Image<Rgba32> lineArt)
+        private static Image<Rgba32> MergeFillWithHint(Image<Rgba32> filled, Image<Rgba32> colorHint, Image<Rgba32> lineArt)
         {
             var result = filled.Clone();
 
